@@ -115,9 +115,9 @@ namespace Jalrinix.WorkList.CompanyListDatas
             companyListDataItem = await _companyListDataItemRepository.InsertAsync(companyListDataItem);
 
             //附件处理
-            if (companyListDataItem.Attachments?.Count() > 0)
+            if (input.Attachments?.Count() > 0)
             {
-                foreach (var item in companyListDataItem.Attachments)
+                foreach (var item in input.Attachments)
                 {
                     var attachment = new Attachment(GuidGenerator.Create(), item.FileToken, item.FileName, item.FileType, item.FileSize, item.SortNum, CurrentTenant.Id);
                     await _companyListDataManager.LinkAttachmentToItemAsync(companyListDataItem, attachment);

@@ -65,8 +65,8 @@ public class ListDataLookupAppService(ITagProvider tagProvider, IListDataReposit
             //获取符合标签的列表ids
             try
             {
-                var result = await _tagProvider.GetEntitiesAsync(input.Tags, ListData.ListDataTypeName);
-                ids = [.. result.Items.Select(x => Guid.Parse(x))];
+                var tagResult = await _tagProvider.GetEntitiesAsync(input.Tags, ListData.ListDataTypeName);
+                ids = [.. tagResult.Items.Select(x => Guid.Parse(x))];
             }
             catch (Exception)
             {
@@ -76,9 +76,9 @@ public class ListDataLookupAppService(ITagProvider tagProvider, IListDataReposit
 
         //数据查询
         var datas = await _listDataRepository.GetListAsync(input.Filter, 
-            categoryId: input.CategoryId, isSended: true, tagEntityIds: ids, sorting: input.Sorting, maxResultCount: input.MaxResultCount, skipCount: input.SkipCount, parentId: input.ParentId);
+            categoryId: input.CategoryId, isSended: true, listDataIds: ids, sorting: input.Sorting, maxResultCount: input.MaxResultCount, skipCount: input.SkipCount, parentId: input.ParentId);
 
-        var totalCount = await _listDataRepository.GetCountAsync(input.Filter, isSended: true, categoryId: input.CategoryId, tagEntityIds: ids, parentId: input.ParentId);
+        var totalCount = await _listDataRepository.GetCountAsync(input.Filter, isSended: true, categoryId: input.CategoryId, listDataIds: ids, parentId: input.ParentId);
 
         var dtos = datas.Select(x => ObjectMapper.Map<ListData, ListDataDto>(x)).ToList();
 

@@ -9,6 +9,7 @@ using Jalrinix.WorkList.CrudBase;
 using Microsoft.AspNetCore.Authorization;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Domain.Entities;
+using Volo.Abp.Domain.Repositories;
 
 namespace Jalrinix.WorkList.ListOptions;
 

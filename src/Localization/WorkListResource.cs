@@ -1,0 +1,5 @@
+namespace Jalrinix.WorkList.Localization;
+
+public class WorkListResource
+{
+}
