@@ -1,9 +1,12 @@
 // The start: does the host's part. Loads WorkListApplicationModule, then reads commands from standard input:
-//   login <userName> [permission ...]  |  logout  |  <Service>.<Method> <json object of the method's parameters>
-// and prints one line per answer (the result as JSON, or "error: <message>").
+//   login <userName> [permission ...]  |  logout  |  [name =] <Service>.<Method> <json object of the method's parameters>
+// and prints one line per answer (the result as JSON, or "error: <message>"). An answer kept as `name` is used later
+// as "$name" (its Id) or "$name.Path" (any JSON path of it), so an input can go on with the ids it created.
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Jalrinix.WorkList;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -20,18 +23,28 @@ var serializer = JsonSerializer.Create(new JsonSerializerSettings
     ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor
 });
 
+var answers = new Dictionary<string, JToken>();
 string line;
 while ((line = Console.ReadLine()) != null)
 {
-    var words = line.Trim().Split(' ', 2);
-    if (words[0].Length == 0 || words[0].StartsWith('#'))
+    if (line.Trim().Length == 0 || line.TrimStart().StartsWith('#'))
     {
         continue;
     }
 
     try
     {
-        Console.WriteLine(await RunAsync(words[0], words.Length > 1 ? words[1] : ""));
+        var name = Regex.Match(line, @"^\s*(\w+)\s*=\s*");
+        var words = Regex.Replace(line[name.Length..], @"\$(\w+)((\.\w+|\[\d+\])*)",
+                x => answers[x.Groups[1].Value].SelectToken(x.Groups[2].Length > 0 ? x.Groups[2].Value.TrimStart('.') : "Id")!.ToString())
+            .Trim().Split(' ', 2);
+        var answer = await RunAsync(words[0], words.Length > 1 ? words[1] : "");
+        if (name.Success)
+        {
+            answers[name.Groups[1].Value] = JToken.Parse(answer);
+        }
+
+        Console.WriteLine(answer);
     }
     catch (Exception e)
     {
@@ -76,7 +89,14 @@ async Task<string> RunAsync(string command, string rest)
 }
 
 [DependsOn(typeof(WorkListApplicationModule))]
-public class ExampleModule : AbpModule;
+public class ExampleModule : AbpModule
+{
+    public override void ConfigureServices(ServiceConfigurationContext context)
+    {
+        // 日志写到标准错误, 标准输出只留答案
+        context.Services.AddLogging(x => x.AddConsole(o => o.LogToStandardErrorThreshold = LogLevel.Trace));
+    }
+}
 
 /// <summary>Lets JSON fill entities' non-public setters, so an entity can be handed in as the host's data would be.</summary>
 public class WritableContractResolver : DefaultContractResolver

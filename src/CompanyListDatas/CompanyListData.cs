@@ -103,14 +103,6 @@ public class CompanyListDataEto : EntityEto
 {
     public Guid Id { get; set; }
     public string Name { get; set; }
-    public string BusinessName { get; set; }
-    public bool IsEnabled { get; set; }
-    public string Description { get; set; }
-    public Guid? SourceListDataId { get; set; }
-    public Guid? ParentId { get; set; }
-    public Guid? CategoryId { get; set; }
-    public Guid? TenantId { get; set; }
-    public int Level { get; set; }
     public string EntityTypeName { get; set; }
     public string EntityId { get; set; }
 }
@@ -119,14 +111,7 @@ public class CompanyListDataItemEto : EntityEto
 {
     public Guid Id { get; set; }
     public Guid CompanyListDataId { get; set; }
-    public string Group { get; set; }
     public string Name { get; set; }
-    public string Description { get; set; }
-    public int Sort { get; set; }
-    public int Level { get; set; }
-    public ResultDataType ResultDataType { get; set; }
-    public Guid? ListOptionId { get; set; }
-    public Guid? TenantId { get; set; }
     public string EntityTypeName { get; set; }
     public string EntityId { get; set; }
 }

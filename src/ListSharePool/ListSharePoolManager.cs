@@ -41,15 +41,13 @@ public class ListSharePoolManager(IListSharePoolDataRepository listSharePoolData
 
         var request = (await listSharePoolDataRepository.GetListAsync(x => x.ListDataId == listDataId))
             .OrderByDescending(x => x.CreationTime).FirstOrDefault();
-        //已通过的请求不重复发布
-        var published = request?.State is AuditListShareResultState.Passed or AuditListShareResultState.Approved;
         if (request != null)
         {
             request.State = state;
             await listSharePoolDataRepository.UpdateAsync(request, true);
         }
 
-        if (!published && state is AuditListShareResultState.Passed or AuditListShareResultState.Approved)
+        if (state is AuditListShareResultState.Passed or AuditListShareResultState.Approved)
         {
             await PublishAsync(listData);
         }
