@@ -29,9 +29,7 @@ public class Tag : AggregateRoot<Guid>, IMultiTenant
 public class TagEto : EntityEto
 {
     public Guid Id { get; set; }
-    public Guid? TenantId { get; set; }
     public string Text { get; set; }
-    public int UsageCount { get; set; }
 }
 
 public class TagDto : EntityDto<Guid>

@@ -71,8 +71,6 @@ public class WorkListItemResult : CreationAuditedAggregateRoot<Guid>
 {
     public Guid WorkListId { get; set; }
     public Guid WorkListItemId { get; set; }
-    public string Value { get; set; }
-    public string Remark { get; set; }
     public List<WorkListItemResultAttachment> Attachments { get; set; } = [];
     public List<WorkListUser> CoExecutors { get; set; } = [];
 }

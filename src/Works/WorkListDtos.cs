@@ -20,7 +20,10 @@ public class WorkListUserDto
     public string UserName { get; set; }
 }
 
-public class CreateWorkListDto
+/// <summary>
+/// 工作清单的字段(创建与输出共用)
+/// </summary>
+public class WorkListFieldsDto
 {
     public string Name { get; set; }
     public string Description { get; set; }
@@ -32,10 +35,22 @@ public class CreateWorkListDto
     public WorkListType WorkListType { get; set; }
     public string EntityTypeName { get; set; }
     public string EntityId { get; set; }
+}
+
+public class CreateWorkListDto : WorkListFieldsDto
+{
     public List<CreateWorkListItemDto> Items { get; set; } = [];
 }
 
-public class CreateWorkListItemDto
+public class WorkListDto : WorkListFieldsDto
+{
+    public Guid Id { get; set; }
+}
+
+/// <summary>
+/// 工作清单项的字段(创建与输出共用)
+/// </summary>
+public class WorkListItemFieldsDto
 {
     public string Name { get; set; }
     public string Content { get; set; }
@@ -50,39 +65,17 @@ public class CreateWorkListItemDto
     public int Sort { get; set; }
     public string EntityTypeName { get; set; }
     public string EntityId { get; set; }
+}
+
+public class CreateWorkListItemDto : WorkListItemFieldsDto
+{
     public List<CreateAttachmentDto> Attachments { get; set; } = [];
 }
 
-public class WorkListDto : EntityDto<Guid>
+public class WorkListItemDto : WorkListItemFieldsDto
 {
-    public string Name { get; set; }
-    public string Description { get; set; }
-    public DateTime BeginTime { get; set; }
-    public DateTime EndTime { get; set; }
-    public Guid? Executor { get; set; }
-    public string ExecutorName { get; set; }
-    public List<WorkListUserDto> Overseers { get; set; }
-    public WorkListType WorkListType { get; set; }
-    public string EntityTypeName { get; set; }
-    public string EntityId { get; set; }
-}
-
-public class WorkListItemDto : EntityDto<Guid>
-{
+    public Guid Id { get; set; }
     public Guid WorkListId { get; set; }
-    public string Name { get; set; }
-    public string Content { get; set; }
-    public string Description { get; set; }
-    public string Group { get; set; }
-    public bool RequirePicture { get; set; }
-    public bool RequireRemark { get; set; }
-    public string DataType { get; set; }
-    public Guid? DataId { get; set; }
-    public ResultDataType ResultDataType { get; set; }
-    public Guid? ListOptionId { get; set; }
-    public int Sort { get; set; }
-    public string EntityTypeName { get; set; }
-    public string EntityId { get; set; }
     public List<AttachmentDto> Attachments { get; set; } = [];
 }
 
@@ -96,8 +89,6 @@ public class WorkListItemResultDto : EntityDto<Guid>
 {
     public Guid WorkListId { get; set; }
     public Guid WorkListItemId { get; set; }
-    public string Value { get; set; }
-    public string Remark { get; set; }
     public List<AttachmentDto> Attachments { get; set; } = [];
     public List<WorkListItemResultCoExecutorDto> CoExecutors { get; set; } = [];
 }

@@ -90,8 +90,7 @@ namespace Jalrinix.ExtendPropertyManagement.ExtendProperties
                 .ForMember(d => d.EntityId, o => o.MapFrom(s => s.EntityId.GetString()))
                 .ForMember(d => d.ExtraProperties, o => o.Ignore())
                 .ForSourceMember(s => s.EntityId, o => o.DoNotValidate())
-                .ForSourceMember(s => s.ExtraProperties, o => o.DoNotValidate())
-                .AfterMap((s, d) => { foreach (var p in s.ExtraProperties ?? new()) d.ExtraProperties[p.Key] = p.Value; });
+                .ForSourceMember(s => s.ExtraProperties, o => o.DoNotValidate());
         }
     }
 }
