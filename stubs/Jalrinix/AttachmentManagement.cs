@@ -53,8 +53,6 @@ namespace Jalrinix.AttachmentManagement.Attachments
         public string FileType { get; set; }
         public long FileSize { get; set; }
         public int SortNum { get; set; }
-        public string EntityTypeName { get; set; }
-        public string EntityId { get; set; }
     }
 
     public class CreateAndReplaceDto
