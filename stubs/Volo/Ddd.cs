@@ -231,23 +231,17 @@ namespace Volo.Abp.Domain.Repositories
     public static class RepositoryAsyncExtensions
     {
         public static async Task<int> CountAsync<TEntity, TKey>(this IRepository<TEntity, TKey> repository,
-            Expression<Func<TEntity, bool>> predicate) where TEntity : class, IEntity<TKey>
-        {
-            return (await repository.GetQueryableAsync()).Count(predicate);
-        }
+            Expression<Func<TEntity, bool>> predicate) where TEntity : class, IEntity<TKey> =>
+            (await repository.GetQueryableAsync()).Count(predicate);
 
         public static async Task<TEntity> FirstOrDefaultAsync<TEntity, TKey>(this IRepository<TEntity, TKey> repository,
-            Expression<Func<TEntity, bool>> predicate) where TEntity : class, IEntity<TKey>
-        {
-            return (await repository.GetQueryableAsync()).FirstOrDefault(predicate);
-        }
+            Expression<Func<TEntity, bool>> predicate) where TEntity : class, IEntity<TKey> =>
+            (await repository.GetQueryableAsync()).FirstOrDefault(predicate);
 
         /// <summary>Entities in memory hold their collections already: nothing to load.</summary>
         public static Task EnsureCollectionLoadedAsync<TEntity, TKey, TProperty>(this IRepository<TEntity, TKey> repository,
-            TEntity entity, Expression<Func<TEntity, IEnumerable<TProperty>>> propertyExpression) where TEntity : class, IEntity<TKey>
-        {
-            return Task.CompletedTask;
-        }
+            TEntity entity, Expression<Func<TEntity, IEnumerable<TProperty>>> propertyExpression) where TEntity : class, IEntity<TKey> =>
+            Task.CompletedTask;
     }
 }
 
@@ -283,25 +277,17 @@ namespace Volo.Abp.Domain.Repositories.MemoryDb
 
         public virtual Task<IQueryable<TEntity>> GetQueryableAsync() => Task.FromResult(Collection.ToList().AsQueryable());
 
-        public virtual async Task<TEntity> GetAsync(TKey id, bool includeDetails = true)
-        {
-            return await FindAsync(id, includeDetails) ?? throw new EntityNotFoundException(typeof(TEntity), id);
-        }
+        public virtual async Task<TEntity> GetAsync(TKey id, bool includeDetails = true) =>
+            await FindAsync(id, includeDetails) ?? throw new EntityNotFoundException(typeof(TEntity), id);
 
-        public virtual Task<TEntity> FindAsync(TKey id, bool includeDetails = true)
-        {
-            return Task.FromResult(Collection.FirstOrDefault(x => x.Id.Equals(id)));
-        }
+        public virtual Task<TEntity> FindAsync(TKey id, bool includeDetails = true) =>
+            Task.FromResult(Collection.FirstOrDefault(x => x.Id.Equals(id)));
 
-        public virtual Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate)
-        {
-            return Task.FromResult(Collection.AsQueryable().FirstOrDefault(predicate));
-        }
+        public virtual Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate) =>
+            Task.FromResult(Collection.AsQueryable().FirstOrDefault(predicate));
 
-        public virtual Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate)
-        {
-            return Task.FromResult(Collection.AsQueryable().Where(predicate).ToList());
-        }
+        public virtual Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate) =>
+            Task.FromResult(Collection.AsQueryable().Where(predicate).ToList());
 
         public virtual Task<List<TEntity>> GetListAsync(bool includeDetails = false) => Task.FromResult(Collection.ToList());
 
