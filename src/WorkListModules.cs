@@ -6,12 +6,10 @@ public class WorkListDomainModule : AbpModule
 {
 }
 
-[DependsOn(typeof(WorkListDomainModule))]
 public class WorkListApplicationContractsModule : AbpModule
 {
 }
 
-[DependsOn(typeof(WorkListApplicationContractsModule))]
 public class WorkListApplicationBaseModule : AbpModule
 {
 }

@@ -1,6 +1,11 @@
+using Jalrinix.WorkList.CompanyListDatas;
+using Jalrinix.WorkList.CompanyListDatas.Dtos;
 using Jalrinix.WorkList.ListCategories;
+using Jalrinix.WorkList.ListDefine;
 using Jalrinix.WorkList.ListOptions;
 using Jalrinix.WorkList.ListOptions.Dtos;
+using Jalrinix.WorkList.ListSharePool;
+using Jalrinix.WorkList.ListSharePool.Dtos;
 using Jalrinix.WorkList.Samples;
 using Jalrinix.WorkList.Tags;
 using Volo.Abp;
@@ -35,6 +40,44 @@ public class BasicsTests : WorkListTestBase
 
         Login("bob", "nothing");
         Assert.Equal(42, (await samples.GetAuthorizedAsync()).Value);
+    }
+
+    [Fact]
+    public async Task Each_authorize_refuses_a_user_without_its_permission_or_signed_out()
+    {
+        var (lists, items) = (Get<IListDataAppService>(), Get<IListDataItemAppService>());
+        var (companyLists, companyItems) = (Get<ICompanyListDataAppService>(), Get<ICompanyListDataItemAppService>());
+        var calls = new (string Permission, Func<Task> Call)[]
+        {
+            ("WorkList.ListDatas", () => lists.GetListAsync(new GetListDatasInput())),
+            ("WorkList.ListDatas.Create", () => lists.CreateAsync(new ListDataCreateDto())),
+            ("WorkList.ListDatas.Edit", () => lists.UpdateAsync(Guid.NewGuid(), new ListDataUpdateDto())),
+            ("WorkList.ListDatas.Delete", () => lists.DeleteAsync(Guid.NewGuid())),
+            ("WorkList.ListDataItems", () => items.GetListAllAsync(Guid.NewGuid())),
+            ("WorkList.ListDataItems.Create", () => items.CreateAsync(new ListDataItemCreateDto())),
+            ("WorkList.ListDataItems.Edit", () => items.UpdateAsync(Guid.NewGuid(), new ListDataItemUpdateDto())),
+            ("WorkList.ListDataItems.Delete", () => items.DeleteAsync(Guid.NewGuid())),
+            ("WorkList.CompanyListDatas", () => companyLists.GetListAsync(new GetCompanyListDataRequestDto())),
+            ("WorkList.CompanyListDatas.Create", () => companyLists.CreateAsync(new CompanyListDataCreateDto())),
+            ("WorkList.CompanyListDatas.Delete", () => companyLists.DeleteAsync(Guid.NewGuid())),
+            ("WorkList.CompanyListDataItems.Create", () => companyItems.CreateAsync(new CompanyListDataItemCreateDto())),
+            ("WorkList.CompanyListDataItems.Edit", () => companyItems.UpdateAsync(Guid.NewGuid(), new CompanyListDataItemUpdateDto())),
+            ("WorkList.CompanyListDataItems.Delete", () => companyItems.DeleteAsync(Guid.NewGuid())),
+            // signed in only
+            (null, () => Get<ITagAppService>().GetListAsync(new GetTagsInput())),
+            (null, () => Get<IListCategoryAppService>().GetListAsync(new GetListCategoriesInput())),
+            (null, () => Get<IListOptionAppService>().GetListAsync(new GetListOptionRequestDto())),
+            (null, () => Get<IListSharePoolDataAppService>().GetListAsync(new GetListSharePoolDataInput())),
+            (null, () => Get<ICompanyListDataLookupAppService>().CreateWorkListAsync("Pump check")),
+            (null, () => Get<ISampleAppService>().GetAuthorizedAsync())
+        };
+
+        foreach (var (permission, call) in calls)
+        {
+            if (permission == null) Get<SignIn>().Logout();
+            else Login("bob", AllPermissions.Where(x => x != permission).ToArray());
+            await Assert.ThrowsAsync<AbpAuthorizationException>(call);
+        }
     }
 
     [Fact]

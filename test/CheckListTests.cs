@@ -40,7 +40,7 @@ public class CheckListTests : WorkListTestBase
 
         await Lists.DeleteAsync(daily.Id);
         Assert.Empty(await Get<IListDataItemRepository>().GetListAsync(x => x.ListDataId == daily.Id));
-        Assert.Empty(await Get<IRepository<Attachment, Guid>>().GetListAsync());
+        Assert.Empty(await Get<IRepository<Attachment, Guid>>().GetListAsync(x => true));
         Login("bob", "WorkList.ListDatas");
         await Assert.ThrowsAsync<AbpAuthorizationException>(() => Lists.DeleteAsync(weekly.Id));
     }
@@ -80,7 +80,7 @@ public class CheckListTests : WorkListTestBase
 
         await service.DeleteAsync(light.Id);
         Assert.Equal(["Door", "Window"], (await service.GetListAllAsync(list.Id)).Items.Select(x => x.Name));
-        Assert.DoesNotContain(await Get<IRepository<Attachment, Guid>>().GetListAsync(), x => x.FileToken.StartsWith('l'));
+        Assert.Empty(await Get<IRepository<Attachment, Guid>>().GetListAsync(x => x.FileToken.StartsWith('l')));
         Login("bob", "WorkList.ListDataItems");
         await Assert.ThrowsAsync<AbpAuthorizationException>(() => service.CreateAsync(new ListDataItemCreateDto { ListDataId = list.Id }));
     }
@@ -99,7 +99,7 @@ public class CheckListTests : WorkListTestBase
         Assert.Equal(["Door", "Window"], workList.Items.Select(x => x.Name));
         Assert.Equal(["Door"], workList.Items[0].Attachments.Select(x => x.FileName.Replace(".png", "")));
         Assert.True((await Lists.GetAsync(daily.Id)).IsRelease);
-        var task = Assert.Single(await Get<IRepository<TaskInstance, Guid>>().GetListAsync());
+        var task = Assert.Single(await Get<IRepository<TaskInstance, Guid>>().GetListAsync(x => true));
         Assert.Equal((workList.List.Id, "Daily check", Pump), (task.SourceTaskInstanceId, task.Title, task.UserIds.Single()));
 
         var found = await lookup.SearchAsync(new SearchInput { Tags = ["safety"] });

@@ -32,7 +32,7 @@ public class CompanyListTests : WorkListTestBase
         Assert.Equal(["t2", "t3"], updated.Attachments.Select(x => x.FileToken).Order());
         await Assert.ThrowsAsync<UserFriendlyException>(() => lists.UpdateAsync(pump.Id, new CompanyListDataUpdateDto
         {
-            Name = "Valve check", Level = 2, EntityType = EntityType.ProductTemplateTree, EntityId = Pump
+            Name = "Valve check", Level = 3, EntityType = EntityType.ProductTemplateTree, EntityId = Pump
         }));
         Assert.Equal(2, (await lists.GetAsync(pump.Id)).Level);
 
@@ -51,18 +51,25 @@ public class CompanyListTests : WorkListTestBase
     public async Task Company_list_items_are_reordered_before_or_after_the_target()
     {
         var lists = Get<ICompanyListDataAppService>();
-        var list = await CreateCompanyListAsync("Pump check");
-        var a = await CreateCompanyItemAsync(list.Id, "A");
-        var b = await CreateCompanyItemAsync(list.Id, "B");
-        var c = await CreateCompanyItemAsync(list.Id, "C");
+        var pump = await CreateCompanyListAsync("Pump check");
+        var valve = await CreateCompanyListAsync("Valve check");
+        async Task<Guid> StoreAsync(Guid listId, string name, int sort) =>
+            (await Get<ICompanyListDataItemRepository>().InsertAsync(new CompanyListDataItem(Guid.NewGuid(), listId, null, name, null, sort, null))).Id;
+        // stored A, B, C; in sort order B, A, C
+        var a = await StoreAsync(pump.Id, "A", 5);
+        await StoreAsync(pump.Id, "B", 2);
+        var c = await StoreAsync(pump.Id, "C", 9);
 
-        Assert.Equal(["C", "A", "B"], (await lists.ReOrderAsync(c.Id, a.Id, -1)).Select(x => x.Name));
-        Assert.Equal(["A", "B", "C"], (await lists.ReOrderAsync(c.Id, b.Id, 1)).Select(x => x.Name));
-        var items = await lists.GetItemsAsync(list.Id);
-        Assert.Equal([0, 1, 2], items.Items.Select(x => x.Sort));
+        Assert.Equal(["B", "C", "A"], (await lists.ReOrderAsync(c, a, -1)).Select(x => x.Name));
+        Assert.Equal(["B", "A", "C"], (await lists.ReOrderAsync(c, a, 1)).Select(x => x.Name));
+        Assert.Equal([0, 1, 2], (await lists.GetItemsAsync(pump.Id)).Items.Select(x => x.Sort));
 
+        foreach (var (name, sort) in new[] { ("X", 5), ("Y", 2), ("Z", 9) })
+            await StoreAsync(valve.Id, name, sort);
         await lists.ReOrderAllAsync();
-        Assert.Equal(["A", "B", "C"], (await lists.GetItemsAsync(list.Id)).Items.Select(x => x.Name));
+        var items = (await lists.GetItemsAsync(valve.Id)).Items;
+        Assert.Equal(["X", "Y", "Z"], items.Select(x => x.Name));
+        Assert.Equal([0, 1, 2], items.Select(x => x.Sort));
     }
 
     [Fact]

@@ -14,8 +14,6 @@ public class ListCategory : CreationAuditedAggregateRoot<Guid>, IMultiTenant
     public string Description { get; private set; }
     public Guid? ParentId { get; private set; }
 
-    protected ListCategory() { }
-
     public ListCategory(Guid id, string code, string name, string description, Guid? parentId, Guid? tenantId) : base(id)
     {
         Code = code;

@@ -16,8 +16,6 @@ public class ListOption : AggregateRoot<Guid>, IMultiTenant
     public bool IsUsed { get; set; }
     public List<ListOptionItem> Items { get; private set; } = [];
 
-    protected ListOption() { }
-
     public ListOption(Guid id, string name, string description, Guid? tenantId) : base(id)
     {
         Name = name;
@@ -35,8 +33,6 @@ public class ListOptionItem : Entity<Guid>
     public Guid? ParentId { get; private set; }
     public bool IsOther { get; private set; }
     public ResultDataType DataType { get; private set; }
-
-    protected ListOptionItem() { }
 
     public ListOptionItem(Guid id, string label, string value, Guid? parentId, bool isOther, ResultDataType dataType) : base(id)
     {

@@ -45,7 +45,7 @@ public interface IListSharePoolDataRepository : IRepository<ListSharePoolData, G
     Task<List<ListSharePoolData>> GetListAsync(string filter, Guid? listDataId = null, string sorting = null,
         int maxResultCount = int.MaxValue, int skipCount = 0);
 
-    Task<long> GetCountAsync(string filter, Guid? listDataId = null);
+    Task<long> GetCountAsync(string filter);
 }
 
 public interface IListShareResultRepository : IRepository<ListShareResult, Guid>
@@ -66,8 +66,7 @@ public class ListSharePoolDataRepository(IServiceProvider serviceProvider)
             .WhereIf(listDataId.HasValue, x => x.ListDataId == listDataId)
             .OrderBy(sorting.IsNullOrEmpty() ? "CreationTime desc" : sorting).PageBy(skipCount, maxResultCount).ToList();
 
-    public async Task<long> GetCountAsync(string filter, Guid? listDataId) =>
-        (await GetListAsync(filter, listDataId, null, int.MaxValue, 0)).Count;
+    public async Task<long> GetCountAsync(string filter) => (await GetListAsync(filter, null, null, int.MaxValue, 0)).Count;
 }
 
 public class ListShareResultRepository(IServiceProvider serviceProvider)

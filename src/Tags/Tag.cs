@@ -17,8 +17,6 @@ public class Tag : AggregateRoot<Guid>, IMultiTenant
     /// <summary>使用次数, 大于 0 时不能删除</summary>
     public int UsageCount { get; set; }
 
-    protected Tag() { }
-
     public Tag(Guid id, string text, Guid? tenantId = null) : base(id)
     {
         Text = text;

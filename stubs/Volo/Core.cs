@@ -169,11 +169,8 @@ namespace Volo.Abp
         }
     }
 
-    public class UserFriendlyException(string message, string code = null, string details = null, Exception innerException = null,
-        LogLevel logLevel = LogLevel.Warning) : Exception(message, innerException)
+    public class UserFriendlyException(string message, LogLevel logLevel = LogLevel.Warning) : Exception(message)
     {
-        public string Code { get; } = code;
-        public string Details { get; } = details;
         public LogLevel LogLevel { get; } = logLevel;
     }
 
@@ -203,7 +200,6 @@ namespace Volo.Abp.Users
     {
         Guid? Id { get; }
         string UserName { get; }
-        bool IsAuthenticated { get; }
     }
 
     /// <summary>Stand-in for sign-in: the host (example, tests) signs a user in with the permissions granted to it.</summary>

@@ -218,8 +218,6 @@ namespace Volo.Abp.Domain.Repositories
         Task<TEntity> FindAsync(TKey id, bool includeDetails = true);
         Task<TEntity> FindAsync(Expression<Func<TEntity, bool>> predicate);
         Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate);
-        Task<List<TEntity>> GetListAsync(bool includeDetails = false);
-        Task<long> GetCountAsync();
         Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false);
         Task<TEntity> UpdateAsync(TEntity entity, bool autoSave = false);
         Task UpdateManyAsync(IEnumerable<TEntity> entities, bool autoSave = false);
@@ -288,10 +286,6 @@ namespace Volo.Abp.Domain.Repositories.MemoryDb
 
         public virtual Task<List<TEntity>> GetListAsync(Expression<Func<TEntity, bool>> predicate) =>
             Task.FromResult(Collection.AsQueryable().Where(predicate).ToList());
-
-        public virtual Task<List<TEntity>> GetListAsync(bool includeDetails = false) => Task.FromResult(Collection.ToList());
-
-        public virtual Task<long> GetCountAsync() => Task.FromResult((long)Collection.Count);
 
         public virtual async Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false)
         {
