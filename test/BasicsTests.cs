@@ -4,6 +4,7 @@ using Jalrinix.WorkList.ListCategories;
 using Jalrinix.WorkList.ListDefine;
 using Jalrinix.WorkList.ListOptions;
 using Jalrinix.WorkList.ListOptions.Dtos;
+using Jalrinix.WorkList.ListResult;
 using Jalrinix.WorkList.ListSharePool;
 using Jalrinix.WorkList.ListSharePool.Dtos;
 using Jalrinix.WorkList.Samples;
@@ -59,6 +60,7 @@ public class BasicsTests : WorkListTestBase
             ("WorkList.ListDataItems.Delete", () => items.DeleteAsync(Guid.NewGuid())),
             ("WorkList.CompanyListDatas", () => companyLists.GetListAsync(new GetCompanyListDataRequestDto())),
             ("WorkList.CompanyListDatas.Create", () => companyLists.CreateAsync(new CompanyListDataCreateDto())),
+            ("WorkList.CompanyListDatas.Edit", () => companyLists.UpdateAsync(Guid.NewGuid(), new CompanyListDataUpdateDto())),
             ("WorkList.CompanyListDatas.Delete", () => companyLists.DeleteAsync(Guid.NewGuid())),
             ("WorkList.CompanyListDataItems.Create", () => companyItems.CreateAsync(new CompanyListDataItemCreateDto())),
             ("WorkList.CompanyListDataItems.Edit", () => companyItems.UpdateAsync(Guid.NewGuid(), new CompanyListDataItemUpdateDto())),
@@ -122,6 +124,7 @@ public class BasicsTests : WorkListTestBase
         var page = await categories.GetListAsync(new GetListCategoriesInput { MaxResultCount = 2, SkipCount = 2 });
         Assert.Equal(4, page.TotalCount);
         Assert.Equal(["Fire", "Alarm"], page.Items.Select(x => x.Name));
+        Assert.Equal(page.Items[0].Id, page.Items[1].ParentId);
         Assert.Equal("0005", page.Items[1].Code);
     }
 
@@ -138,12 +141,13 @@ public class BasicsTests : WorkListTestBase
         Assert.Equal(bad.Id, option.Items.Single(x => x.Label == "Why").ParentId);
 
         option = await options.AddItemAsync(option.Id, new ListOptionItemCreateDto { Label = "Why", Value = "reason", ParentId = bad.Id });
-        option = await options.AddItemAsync(option.Id, new ListOptionItemCreateDto { Label = "Fair", Value = "2" });
+        option = await options.AddItemAsync(option.Id, new ListOptionItemCreateDto { Label = "Fair", Value = "2", DataType = ResultDataType.Date });
         Assert.Equal(4, option.Items.Count);
         Assert.Equal("reason", option.Items.Single(x => x.Label == "Why").Value);
+        Assert.Equal(ResultDataType.Date, option.Items.Single(x => x.Label == "Fair").DataType);
 
-        option = await options.UpdateAsync(option.Id, new ListOptionUpdateDto { Name = "Grade", Items = [new() { Label = "Good", Value = "A" }, new() { Label = "Fair", Value = "B" }] });
-        Assert.Equal(["A", "B"], (await options.GetAsync(option.Id)).Items.Select(x => x.Value));
+        option = await options.UpdateAsync(option.Id, new ListOptionUpdateDto { Name = "Grade", Items = [new() { Label = "Good", Value = "A", Children = [new() { Label = "Why", Value = "w" }] }, new() { Label = "Fair", Value = "B" }] });
+        Assert.Equal(["A", "B", "w"], (await options.GetAsync(option.Id)).Items.Select(x => x.Value));
 
         var used = await options.CreateAsync(new ListOptionCreateDto { Name = "Used" });
         (await Get<IListOptionRepository>().GetAsync(used.Id)).IsUsed = true;

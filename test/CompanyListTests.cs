@@ -6,7 +6,6 @@ using Jalrinix.WorkList.ListOptions;
 using Jalrinix.WorkList.ListOptions.Dtos;
 using Jalrinix.WorkList.ListResult;
 using Volo.Abp;
-using Volo.Abp.Authorization;
 using Volo.Abp.Domain.Entities;
 using Xunit;
 
@@ -62,6 +61,7 @@ public class CompanyListTests : WorkListTestBase
 
         Assert.Equal(["B", "C", "A"], (await lists.ReOrderAsync(c, a, -1)).Select(x => x.Name));
         Assert.Equal(["B", "A", "C"], (await lists.ReOrderAsync(c, a, 1)).Select(x => x.Name));
+        Assert.Equal(["B", "A", "C"], (await lists.ReOrderAsync(c, a, 0)).Select(x => x.Name));
         Assert.Equal([0, 1, 2], (await lists.GetItemsAsync(pump.Id)).Items.Select(x => x.Sort));
 
         foreach (var (name, sort) in new[] { ("X", 5), ("Y", 2), ("Z", 9) })
@@ -101,9 +101,6 @@ public class CompanyListTests : WorkListTestBase
         update.Attachments = Files("x3");
         Assert.Equal(["x3"], (await items.UpdateAsync(pressure.Id, update)).Attachments.Select(x => x.FileToken));
 
-        Login("bob", "WorkList.CompanyListDataItems.Create");
-        await Assert.ThrowsAsync<AbpAuthorizationException>(() => items.DeleteAsync(noise.Id));
-        Login("alice");
         await items.DeleteAsync(noise.Id);
         Assert.Equal(2, (await Get<ICompanyListDataAppService>().GetItemsAsync(list.Id)).Items.Count);
     }

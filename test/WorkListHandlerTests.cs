@@ -8,13 +8,15 @@ namespace Jalrinix.WorkList.Tests;
 public class WorkListHandlerTests : WorkListTestBase
 {
     [Fact]
-    public async Task A_new_work_list_is_cached_under_its_id()
+    public async Task A_new_work_list_is_cached_under_its_id_until_deleted()
     {
         var workList = await SendAsync((await CreateCheckListAsync("Daily check", null, "Door")).Id);
 
-        var cached = await Get<IDistributedCache>().GetStringAsync(typeof(Works.WorkList).FullName + ":" + workList.List.Id);
+        var key = typeof(Works.WorkList).FullName + ":" + workList.List.Id;
 
-        Assert.Equal("Daily check", JsonConvert.DeserializeObject<Works.WorkList>(cached!)!.Name);
+        Assert.Equal("Daily check", JsonConvert.DeserializeObject<Works.WorkList>((await Get<IDistributedCache>().GetStringAsync(key))!)!.Name);
+        await Get<IWorkListRepository>().DeleteAsync(workList.List.Id);
+        Assert.Null(await Get<IDistributedCache>().GetStringAsync(key));
     }
 
     [Fact]

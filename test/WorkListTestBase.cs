@@ -37,7 +37,7 @@ public abstract class WorkListTestBase
     [
         "WorkList.ListDatas", "WorkList.ListDatas.Create", "WorkList.ListDatas.Edit", "WorkList.ListDatas.Delete",
         "WorkList.ListDataItems", "WorkList.ListDataItems.Create", "WorkList.ListDataItems.Edit", "WorkList.ListDataItems.Delete",
-        "WorkList.CompanyListDatas", "WorkList.CompanyListDatas.Create", "WorkList.CompanyListDatas.Delete",
+        "WorkList.CompanyListDatas", "WorkList.CompanyListDatas.Create", "WorkList.CompanyListDatas.Edit", "WorkList.CompanyListDatas.Delete",
         "WorkList.CompanyListDataItems.Create", "WorkList.CompanyListDataItems.Edit", "WorkList.CompanyListDataItems.Delete"
     ];
 

@@ -127,6 +127,7 @@ namespace Jalrinix.WorkList.CompanyListDatas
             await _companyListDataRepository.DeleteAsync(id);
         }
 
+        [Authorize("WorkList.CompanyListDatas.Edit")]
         public async Task<CompanyListDataDto> UpdateAsync(Guid id, CompanyListDataUpdateDto input)
         {
             var entityTypeDto = _entityTypeHelper.GetEntityTypeDto(input.EntityType, input.EntityId);
@@ -216,11 +217,10 @@ namespace Jalrinix.WorkList.CompanyListDatas
             source = list.FirstOrDefault(x => x.Id == sourceId);
             var target = list.FirstOrDefault(x => x.Id == targetId);
 
-            list.RemoveAll(x => x.Id == sourceId);
-
             // 插入到目标项之前或之后根据position参数
             if (position != 0) // 非0则为插入到目标项之前或之后
             {
+                list.RemoveAll(x => x.Id == sourceId);
                 list.Insert(list.IndexOf(target) + (position > 0 ? 1 : 0), source);
             }
 

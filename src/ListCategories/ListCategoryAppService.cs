@@ -105,15 +105,15 @@ public class ListCategoryAppService : WorkListAppService , IListCategoryAppServi
     /// </summary>
     /// <param name="input"></param>
     /// <returns></returns>
-    public async Task AddTestDataAsync(List<TestDataDto> input)
+    public async Task AddTestDataAsync(List<TestDataDto> input, Guid? parentId = null)
     {
         foreach (var item in input) 
         { 
-            await CreateAsync(new CreateListCategoryDto() { Name=item.name, Description =item.id});
+            var category = await CreateAsync(new CreateListCategoryDto() { Name=item.name, Description =item.id, ParentId = parentId});
 
             if (item.children != null)
             {
-                await AddTestDataAsync(item.children);
+                await AddTestDataAsync(item.children, category.Id);
             }
         }
     }

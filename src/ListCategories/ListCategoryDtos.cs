@@ -40,5 +40,5 @@ public interface IListCategoryAppService : IApplicationService
     Task<ListCategoryDto> GetAsync(Guid id);
     Task<PagedResultDto<ListCategoryDto>> GetListAsync(GetListCategoriesInput input);
     Task<ListCategoryDto> UpdateAsync(Guid id, UpdateListCategoryDto input);
-    Task AddTestDataAsync(List<TestDataDto> input);
+    Task AddTestDataAsync(List<TestDataDto> input, Guid? parentId = null);
 }

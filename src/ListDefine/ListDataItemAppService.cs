@@ -111,7 +111,7 @@ public class ListDataItemAppService : ApplicationService, IListDataItemAppServic
         ObjectMapper.Map(input, listDataItem);
         listDataItem = await _listDataItemRepository.UpdateAsync(listDataItem);
 
-        if (!input.Attachments.IsNullOrEmpty())
+        if (input.Attachments != null)
         {
             await _attachmentAppService.CreateAndReplaceAsync(new CreateAndReplaceDto()
             {

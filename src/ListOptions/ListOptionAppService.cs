@@ -33,7 +33,7 @@ public class ListOptionAppService : WorkListAppService,
 
         await _listOptionRepository.EnsureCollectionLoadedAsync(listOption, x => x.Items);
 
-        var parent = _listOptionManager.AddItem(listOption, input.Label, input.Value, input.ParentId, input.IsOther);
+        var parent = _listOptionManager.AddItem(listOption, input.Label, input.Value, input.ParentId, input.IsOther, input.DataType);
 
         SetOptionItemChildren(input, listOption, parent.Id);
 
@@ -108,7 +108,9 @@ public class ListOptionAppService : WorkListAppService,
             listOption.Items.RemoveAll(x => !input.Items.Select(i => i.Label).Contains(x.Label));
             foreach (var item in input.Items)
             {
-                _listOptionManager.AddItem(listOption, item.Label, item.Value);
+                var parent = _listOptionManager.AddItem(listOption, item.Label, item.Value, item.ParentId,
+                    item.IsOther, item.DataType);
+                SetOptionItemChildren(item, listOption, parent.Id);
             }
         }
 

@@ -19,6 +19,12 @@ namespace Jalrinix.WorkList.Works
         [UnitOfWork]
         public async Task HandleEventAsync(EntityChangedEventData<WorkList> eventData)
         {
+            if (eventData is EntityDeletedEventData<WorkList>)
+            {
+                await DistributedCache.RemoveAsync(eventData.Entity.Id.ToString());
+                return;
+            }
+
             await DistributedCache.SetAsync(eventData.Entity.Id.ToString(), eventData.Entity);
         }
     }

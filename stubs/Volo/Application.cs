@@ -212,6 +212,7 @@ namespace Volo.Abp.Caching
     public interface IDistributedCache<TCacheItem>
     {
         Task SetAsync(string key, TCacheItem value);
+        Task RemoveAsync(string key);
     }
 
     /// <summary>Items are stored as JSON in the framework's distributed cache, under the item type's name and the key.</summary>
@@ -221,6 +222,8 @@ namespace Volo.Abp.Caching
         {
             return cache.SetStringAsync(typeof(TCacheItem).FullName + ":" + key, JsonConvert.SerializeObject(value));
         }
+
+        public Task RemoveAsync(string key) => cache.RemoveAsync(typeof(TCacheItem).FullName + ":" + key);
     }
 }
 

@@ -106,6 +106,8 @@ namespace Volo.Abp.Domain.Entities.Events
     public class EntityCreatedEventData<TEntity>(TEntity entity) : EntityChangedEventData<TEntity>(entity);
 
     public class EntityUpdatedEventData<TEntity>(TEntity entity) : EntityChangedEventData<TEntity>(entity);
+
+    public class EntityDeletedEventData<TEntity>(TEntity entity) : EntityChangedEventData<TEntity>(entity);
 }
 
 namespace Volo.Abp.EventBus
@@ -330,18 +332,17 @@ namespace Volo.Abp.Domain.Repositories.MemoryDb
             }
         }
 
-        public virtual Task DeleteAsync(TKey id, bool autoSave = false)
-        {
-            Collection.RemoveAll(x => x.Id.Equals(id));
-            return Task.CompletedTask;
-        }
+        public virtual Task DeleteAsync(TKey id, bool autoSave = false) => DeleteAsync(x => x.Id.Equals(id), autoSave);
 
         public virtual Task DeleteAsync(TEntity entity, bool autoSave = false) => DeleteAsync(entity.Id, autoSave);
 
-        public virtual Task DeleteAsync(Expression<Func<TEntity, bool>> predicate, bool autoSave = false)
+        public virtual async Task DeleteAsync(Expression<Func<TEntity, bool>> predicate, bool autoSave = false)
         {
-            Collection.RemoveAll(predicate.Compile().Invoke);
-            return Task.CompletedTask;
+            foreach (var entity in Collection.AsQueryable().Where(predicate).ToList())
+            {
+                Collection.Remove(entity);
+                await EventBus.PublishAsync(new EntityDeletedEventData<TEntity>(entity));
+            }
         }
     }
 }
