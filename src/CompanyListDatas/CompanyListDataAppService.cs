@@ -40,9 +40,9 @@ namespace Jalrinix.WorkList.CompanyListDatas
         private async Task<CompanyListDataDto> MapListDataToAsync(CompanyListData companyListData) 
         {
             var companyListDataDto = ObjectMapper.Map<CompanyListData, CompanyListDataDto>(companyListData);
-            var entityTypeWidthId = _entityTypeHelper.GetEntityTypeWithId(companyListData.EntityTypeName,companyListData.EntityId);
-            companyListDataDto.EntityType = entityTypeWidthId.EntityType;
-            companyListDataDto.EntityId = entityTypeWidthId.EntityId;
+            var entityTypeWithId = _entityTypeHelper.GetEntityTypeWithId(companyListData.EntityTypeName,companyListData.EntityId);
+            companyListDataDto.EntityType = entityTypeWithId.EntityType;
+            companyListDataDto.EntityId = entityTypeWithId.EntityId;
             
             var attachments = await _companyListDataManager.GetAttachmentsAsync(companyListData);
             companyListDataDto.Attachments = ObjectMapper.Map<List<Attachment>, List<AttachmentDto>>(attachments);
@@ -58,9 +58,9 @@ namespace Jalrinix.WorkList.CompanyListDatas
             var attachments = await _companyListDataManager.GetAttachmentsAsync(companyListDataItem);
             companyListDataItemDto.Attachments = ObjectMapper.Map<List<Attachment>, List<AttachmentDto>>(attachments);
 
-            var entityTypeWidthId = _entityTypeHelper.GetEntityTypeWithId(companyListDataItem.EntityTypeName, companyListDataItem.EntityId);
-            companyListDataItemDto.EntityType = entityTypeWidthId.EntityType;
-            companyListDataItemDto.EntityId = entityTypeWidthId.EntityId;
+            var entityTypeWithId = _entityTypeHelper.GetEntityTypeWithId(companyListDataItem.EntityTypeName, companyListDataItem.EntityId);
+            companyListDataItemDto.EntityType = entityTypeWithId.EntityType;
+            companyListDataItemDto.EntityId = entityTypeWithId.EntityId;
 
             return companyListDataItemDto;
 
@@ -68,17 +68,17 @@ namespace Jalrinix.WorkList.CompanyListDatas
 
         private async Task<CompanyListDataWithDetailsDto> MapWithDetailsToAsync(CompanyListDataWithDetails companyListDataWithDetails)
         {
-            var companyListDataWithDetailsDtoNoResult = new CompanyListDataWithDetailsDto();
-            companyListDataWithDetailsDtoNoResult.List = await MapListDataToAsync(companyListDataWithDetails.List);
+            var companyListDataWithDetailsDto = new CompanyListDataWithDetailsDto();
+            companyListDataWithDetailsDto.List = await MapListDataToAsync(companyListDataWithDetails.List);
             var itemDtos = new List<CompanyListDataItemDto>();
             foreach (var item in companyListDataWithDetails.Items) 
             {
                 itemDtos.Add(await MapListDataItemToAsync(item));
             }
 
-            companyListDataWithDetailsDtoNoResult.Items = itemDtos.OrderBy(x => x.Sort).ToList();
+            companyListDataWithDetailsDto.Items = itemDtos.OrderBy(x => x.Sort).ToList();
 
-            return companyListDataWithDetailsDtoNoResult;
+            return companyListDataWithDetailsDto;
         }
 
 
@@ -146,15 +146,15 @@ namespace Jalrinix.WorkList.CompanyListDatas
             listData = await _companyListDataRepository.UpdateAsync(listData, true);
 
             var attachments = await _companyListDataManager.GetAttachmentsAsync(listData);
-            var rAttachments = attachments.Where(x => !input.Attachments.Select(t => t.FileToken).Contains(x.FileToken)).Select(x => x.FileToken).ToArray();
-            await _companyListDataManager.RemoveAttachmentAsync(listData, rAttachments);
+            var removeTokens = attachments.Where(x => !input.Attachments.Select(t => t.FileToken).Contains(x.FileToken)).Select(x => x.FileToken).ToArray();
+            await _companyListDataManager.RemoveAttachmentAsync(listData, removeTokens);
 
             foreach (var att in input.Attachments)
             {
                 if (!attachments.Any(x => x.FileToken == att.FileToken))
                 {
                     var attachment = new Attachment(GuidGenerator.Create(), att.FileToken, att.FileName, att.FileType, att.FileSize, att.SortNum, CurrentTenant.Id);
-                    attachment = await _companyListDataManager.LinkAttachmentToSopAsync(listData, attachment);
+                    await _companyListDataManager.LinkAttachmentToSopAsync(listData, attachment);
                 }
             }
 
@@ -242,14 +242,14 @@ namespace Jalrinix.WorkList.CompanyListDatas
             var list = await _companyListDataRepository.GetListAsync(x=>x.EntityTypeName == ("Jalrinix.ProductStructureManatement.ProductStructures.ProductTemplateTree"));
             foreach (var item in list) 
             {
-                var items1 = await _companyListDataItemRepository.GetListAsync(x => x.CompanyListDataId == item.Id);
+                var items = await _companyListDataItemRepository.GetListAsync(x => x.CompanyListDataId == item.Id);
                 var m = 0;
-                foreach(var item2 in items1) 
+                foreach(var companyListDataItem in items) 
                 {
-                    item2.Sort = m;
+                    companyListDataItem.Sort = m;
                     m++;
                 }
-                await _companyListDataItemRepository.UpdateManyAsync(items1, true);
+                await _companyListDataItemRepository.UpdateManyAsync(items, true);
             }
         }
     }

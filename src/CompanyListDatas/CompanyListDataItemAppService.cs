@@ -56,9 +56,9 @@ namespace Jalrinix.WorkList.CompanyListDatas
         private async Task<CompanyListDataItemDto> MapListDataItemToAsync(CompanyListDataItem companyListDataItem)
         {
             var dto = ObjectMapper.Map<CompanyListDataItem, CompanyListDataItemDto>(companyListDataItem); //Dto映射
-            var o = _entityTypeHelper.GetEntityTypeWithId(companyListDataItem.EntityTypeName, companyListDataItem.EntityId);
-            dto.EntityType = o.EntityType;
-            dto.EntityId = o.EntityId;
+            var entityTypeWithId = _entityTypeHelper.GetEntityTypeWithId(companyListDataItem.EntityTypeName, companyListDataItem.EntityId);
+            dto.EntityType = entityTypeWithId.EntityType;
+            dto.EntityId = entityTypeWithId.EntityId;
 
             //附件
             var attachmentList = await _companyListDataManager.GetAttachmentsAsync(companyListDataItem);
@@ -92,8 +92,8 @@ namespace Jalrinix.WorkList.CompanyListDatas
             companyListDataItem.ResultDataType = input.ResultDataType;
 
             //保存实体id
-            var o = _entityTypeHelper.GetEntityTypeDto(input.EntityType.Value, input.EntityId);
-            companyListDataItem.SetEntity(o.EntityId, o.EntityTypeName);
+            var entityTypeDto = _entityTypeHelper.GetEntityTypeDto(input.EntityType.Value, input.EntityId);
+            companyListDataItem.SetEntity(entityTypeDto.EntityId, entityTypeDto.EntityTypeName);
             companyListDataItem.SetProperty("EntityName", input.EntityName);
 
             companyListDataItem.SetLevel(input.Level);
@@ -104,8 +104,8 @@ namespace Jalrinix.WorkList.CompanyListDatas
                 {
                     throw new UserFriendlyException("列表类型的数据必须提供列表项");
                 }
-                var temp_e = await _listOptionRepository.FindAsync(input.ListOptionId.Value);
-                if (temp_e == null)
+                var listOption = await _listOptionRepository.FindAsync(input.ListOptionId.Value);
+                if (listOption == null)
                 {
                     throw new UserFriendlyException($"列表项:{input.ListOptionId.Value}找不到对应的数据");
                 }
@@ -158,8 +158,8 @@ namespace Jalrinix.WorkList.CompanyListDatas
 
             companyListDataItem.SetLevel(input.Level);
             //保存实体id
-            var o = _entityTypeHelper.GetEntityTypeDto(input.EntityType.Value, input.EntityId);
-            companyListDataItem.SetEntity(o.EntityId, o.EntityTypeName);
+            var entityTypeDto = _entityTypeHelper.GetEntityTypeDto(input.EntityType.Value, input.EntityId);
+            companyListDataItem.SetEntity(entityTypeDto.EntityId, entityTypeDto.EntityTypeName);
             companyListDataItem.SetProperty("EntityName", input.EntityName);
 
             companyListDataItem = await _companyListDataItemRepository.UpdateAsync(companyListDataItem);
@@ -190,7 +190,7 @@ namespace Jalrinix.WorkList.CompanyListDatas
         {
             var item =await _companyListDataItemRepository.FindAsync(Guid.Parse(input.EntityId));
             var entityIdDic = item.GetEntityIdDic();
-            var cuerd = new CreateUpdateExtendPropertyDto()
+            var createUpdateDto = new CreateUpdateExtendPropertyDto()
             {
                 DataType = input.DataType,
                 DataTypeId = input.DataTypeId,
@@ -211,7 +211,7 @@ namespace Jalrinix.WorkList.CompanyListDatas
             };
          
 
-            return await _extendPropertyAppService.CreateAsync(cuerd);
+            return await _extendPropertyAppService.CreateAsync(createUpdateDto);
 
         }
 
@@ -224,7 +224,7 @@ namespace Jalrinix.WorkList.CompanyListDatas
         {
             var item = await _companyListDataItemRepository.FindAsync(Guid.Parse(input.EntityId));
             var entityIdDic = item.GetEntityIdDic();
-            var cuerd = new CreateUpdateExtendPropertyDto()
+            var createUpdateDto = new CreateUpdateExtendPropertyDto()
             {
                 DataType = input.DataType,
                 DataTypeId = input.DataTypeId,
@@ -242,7 +242,7 @@ namespace Jalrinix.WorkList.CompanyListDatas
                 MaxLimit = input.MaxLimit,
                 MinLimit = input.MinLimit,
             };
-            return await _extendPropertyAppService.UpdateAsync(id, cuerd);
+            return await _extendPropertyAppService.UpdateAsync(id, createUpdateDto);
         }
 
         #region 数据项扩展属性
