@@ -14,11 +14,11 @@ namespace Jalrinix.WorkList.ListCategories;
 [Authorize]
 public class ListCategoryAppService : WorkListAppService , IListCategoryAppService
 {
-    private readonly IListCategoryRepository _listCategorieRepository;
+    private readonly IListCategoryRepository _listCategoryRepository;
     private readonly IListCategoryCodeProvider _listCategoryCodeProvider;
     public ListCategoryAppService(IListCategoryRepository listCategories, IListCategoryCodeProvider listCategoryCodeProvider)
     {
-        _listCategorieRepository = listCategories;
+        _listCategoryRepository = listCategories;
         _listCategoryCodeProvider = listCategoryCodeProvider;
     }
 
@@ -35,19 +35,19 @@ public class ListCategoryAppService : WorkListAppService , IListCategoryAppServi
 
         category = new(GuidGenerator.Create(), code, input.Name, input.Description, input.ParentId, CurrentTenant.Id);
 
-        category = await _listCategorieRepository.InsertAsync(category);
+        category = await _listCategoryRepository.InsertAsync(category);
 
         return ObjectMapper.Map<ListCategory, ListCategoryDto>(category);
     }
 
     public async Task DeleteAsync(Guid id)
     {
-        await _listCategorieRepository.DeleteAsync(id);
+        await _listCategoryRepository.DeleteAsync(id);
     }
 
     public async Task<ListCategoryDto> GetAsync(Guid id)
     {
-        var entity = await _listCategorieRepository.GetAsync(id);
+        var entity = await _listCategoryRepository.GetAsync(id);
 
         return ObjectMapper.Map<ListCategory,ListCategoryDto>(entity);
     }
@@ -56,7 +56,7 @@ public class ListCategoryAppService : WorkListAppService , IListCategoryAppServi
     {
       
 
-        var queryable =await _listCategorieRepository.GetQueryableAsync();
+        var queryable =await _listCategoryRepository.GetQueryableAsync();
 
         var query = queryable.WhereIf(!input.Filter.IsNullOrEmpty(),
             x => x.Name.Contains(input.Filter) || (!string.IsNullOrEmpty(x.Description) && x.Description.Contains(input.Filter)));
@@ -70,7 +70,7 @@ public class ListCategoryAppService : WorkListAppService , IListCategoryAppServi
 
     public async Task<ListCategoryDto> UpdateAsync(Guid id, UpdateListCategoryDto input)
     {
-        var category = await _listCategorieRepository.GetAsync(id);
+        var category = await _listCategoryRepository.GetAsync(id);
 
         var existingCategory = await FindByNameAsync(input.Name, input.ParentId);
 
@@ -85,14 +85,14 @@ public class ListCategoryAppService : WorkListAppService , IListCategoryAppServi
 
         category.SetParentId(input.ParentId);
 
-        await _listCategorieRepository.UpdateAsync(category);
+        await _listCategoryRepository.UpdateAsync(category);
 
         return ObjectMapper.Map<ListCategory, ListCategoryDto>(category);
     }
 
     private async Task<ListCategory?> FindByNameAsync(string name,Guid? parentId = null)
     {
-        var queryable = (await _listCategorieRepository.GetQueryableAsync())
+        var queryable = (await _listCategoryRepository.GetQueryableAsync())
             .WhereIf(parentId.HasValue, x => x.ParentId.HasValue && x.ParentId.Value == parentId.Value)
             .WhereIf(!parentId.HasValue, x => !x.ParentId.HasValue)
             .Where(x => x.Name == name);

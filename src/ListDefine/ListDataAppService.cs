@@ -31,7 +31,7 @@ public class ListDataAppService : ApplicationService, IListDataAppService
     private readonly ITagProvider _tagProvider;
     private readonly IListDataRepository _listDataRepository;
     private readonly IListDataItemRepository _listDataItemRepository;
-    private readonly IListCategoryRepository _listCategorieRepository;
+    private readonly IListCategoryRepository _listCategoryRepository;
     private readonly IListSharePoolManager _listSharePoolManager;
     private readonly ICompanyListDataManager _companyListDataManager;
     private readonly IListDataManager _listDataManager;
@@ -51,7 +51,7 @@ public class ListDataAppService : ApplicationService, IListDataAppService
         _listDataRepository = listDataRepository;
         _listDataItemRepository = listDataItemRepository;
         _listDataItemAppService = listDataItemAppService;
-        _listCategorieRepository = listCategories;
+        _listCategoryRepository = listCategories;
         _listSharePoolManager = listSharePoolManager;
         _companyListDataManager = companyListDataManager;
         _listDataManager = listDataManager;
@@ -62,8 +62,8 @@ public class ListDataAppService : ApplicationService, IListDataAppService
 
     public virtual async Task<ListDataDto> GetAsync(Guid id)
     {
-        var i = await _listDataRepository.GetAsync(id);
-        var dto = ObjectMapper.Map<ListData, ListDataDto>(i);
+        var listData = await _listDataRepository.GetAsync(id);
+        var dto = ObjectMapper.Map<ListData, ListDataDto>(listData);
         // //处理标签
         var tags = await _tagProvider.GetAllTagsAsync(ListData.ListDataTypeName, id.ToString());
         dto.Tags = tags.Items.Select(x => x.Name).ToList();
@@ -202,9 +202,9 @@ public class ListDataAppService : ApplicationService, IListDataAppService
 
         if (!input.DeletedItems.IsNullOrEmpty())
         {
-            foreach (var id2 in input.DeletedItems)
+            foreach (var deletedItemId in input.DeletedItems)
             {
-                await _listDataItemAppService.DeleteAsync(id2);
+                await _listDataItemAppService.DeleteAsync(deletedItemId);
             }
         }
 
@@ -222,8 +222,8 @@ public class ListDataAppService : ApplicationService, IListDataAppService
     [UnitOfWork]
     public async Task SharedAsync(ListDataShareDto input)
     {
-        var hasExitRecord = await _companyListDataManager.FindByNameAsync(input.ListDataTitle);
-        if (hasExitRecord != null)
+        var existingRecord = await _companyListDataManager.FindByNameAsync(input.ListDataTitle);
+        if (existingRecord != null)
         {
             throw new UserFriendlyException(L["CompanyListDatasNameMustBeUnique"], logLevel: LogLevel.Warning);
         }
