@@ -71,7 +71,7 @@ namespace Jalrinix.WorkList.Works
                 foreach (var file in eventData.Entity.Attachments)
                 {
                     var attachment = await _attachmentManager.FindAsync(file.FileId);
-                    resultDto.Attachments.Add(ObjectMapper.Map<Jalrinix.AttachmentManagement.Attachments.Attachment, Jalrinix.AttachmentManagement.Attachments.AttachmentDto>(attachment));
+                    resultDto.Attachments.Add(ObjectMapper.Map<Attachment, AttachmentDto>(attachment));
                 }
 
                 if (eventData.Entity.CoExecutors != null)
@@ -120,7 +120,7 @@ namespace Jalrinix.WorkList.Works
                 foreach (var file in eventData.Entity.Attachments)
                 {
                     var attachment = await _attachmentManager.FindAsync(file.FileId);
-                    resultDto.Attachments.Add(ObjectMapper.Map<AttachmentManagement.Attachments.Attachment, Jalrinix.AttachmentManagement.Attachments.AttachmentDto>(attachment));
+                    resultDto.Attachments.Add(ObjectMapper.Map<Attachment, AttachmentDto>(attachment));
                 }
 
                 if (eventData.Entity.CoExecutors != null)
