@@ -338,7 +338,7 @@ namespace Volo.Abp.Domain.Repositories.MemoryDb
 
         public virtual async Task DeleteAsync(Expression<Func<TEntity, bool>> predicate, bool autoSave = false)
         {
-            foreach (var entity in Collection.AsQueryable().Where(predicate).ToList())
+            foreach (var entity in await GetListAsync(predicate))
             {
                 Collection.Remove(entity);
                 await EventBus.PublishAsync(new EntityDeletedEventData<TEntity>(entity));
